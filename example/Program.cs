@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using System.Threading;
+using CmRecord.Implemente;
+using CmRecord.Model;
+
+namespace CmRecord.Example
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            IRecordService recorder = new Record_Scn();
+            foreach (MicroPhone microPhone in recorder.GetMicroPhone())
+            {
+                Console.WriteLine(microPhone.IndexKey + ": " + microPhone.Name);
+            }
+
+            // Level test on the microphone named in the first argument, for a moment.
+            EventHandler showLevel = (sender, e) => Console.WriteLine("Level: " + ((MicphoneVolumnEventArg)e).Volumn);
+            recorder.OnRecordingVolumnChanged += showLevel;
+            recorder.StartGetMicroPhoneVolume(args.Length > 0 ? args[0] : String.Empty);
+            Thread.Sleep(100);
+            recorder.OnRecordingVolumnChanged -= showLevel;
+
+            recorder.SetPath(Path.Combine(Path.GetTempPath(), "CmRecord"));
+            recorder.SetScreenPosition(0, 0, 640, 480);
+            bool began = recorder.StartRecordingScreen();
+            Console.WriteLine(began ? "Screen recording began." : "Screen recording did not begin.");
+            recorder.StopRecording();
+        }
+    }
+}

@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using CmRecord.Implemente;
+using Xunit;
+
+namespace CmRecord.Tests
+{
+    /// <summary>
+    /// Record_Scn's state is static, so all its tests stay in this one class and run one by one,
+    /// on the devices that tests.runsettings sets in SCNLIB_AUDIO_DEVICES.
+    /// </summary>
+    public class RecordScnTests
+    {
+        private static readonly FieldInfo isInit = typeof(Record_Scn).GetField("isInit", BindingFlags.NonPublic | BindingFlags.Static);
+        private readonly IRecordService recorder = new Record_Scn();
+
+        /// <summary>
+        /// The licence stays refused: recording tests begin behind its check.
+        /// </summary>
+        private static void BeginBehindLicence()
+        {
+            isInit.SetValue(null, true);
+            RecordScnHelper.ScnLib_Initialize();
+        }
+
+        private static string NewFolder()
+        {
+            return Directory.CreateTempSubdirectory("CmRecord").FullName;
+        }
+
+        private static string Record(string folder)
+        {
+            return File.ReadAllText(Path.Combine(folder, "recording.txt"));
+        }
+
+        private string RecordScreen(string folder, int left, int top, int right, int bottom)
+        {
+            Assert.True(recorder.StartRecordingScreen(folder, left, top, right, bottom));
+            recorder.InputFrame(IntPtr.Zero, 320, 240, 24);
+            recorder.StopRecording();
+            return Record(folder);
+        }
+
+        [Fact]
+        public void GetMicroPhoneListsTheDevices()
+        {
+            Assert.Equal(new[] { "0 Built-in Microphone", "1 USB Headset" },
+                         recorder.GetMicroPhone().Select(x => x.IndexKey + " " + x.Name));
+        }
+
+        [Fact]
+        public void LevelTestReportsTheNamedMicrophone()
+        {
+            BeginBehindLicence();
+            int level = -1;
+            recorder.OnRecordingVolumnChanged += (sender, e) => Volatile.Write(ref level, ((MicphoneVolumnEventArg)e).Volumn);
+            recorder.StartGetMicroPhoneVolume("USB Headset");
+            Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref level) == 80, 5000));
+            recorder.StartGetMicroPhoneVolume("Unknown");
+            Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref level) == 0, 5000));
+            recorder.StopRecording();
+        }
+
+        [Fact]
+        public void ChosenMicrophoneIsRecorded()
+        {
+            BeginBehindLicence();
+            string folder = NewFolder();
+            recorder.SetMicroPhone(1);
+            Assert.EndsWith("microphone=1\n", RecordScreen(folder, 0, 0, 10, 10));
+            recorder.SetRecordAudio(0);
+            Assert.EndsWith("microphone=0\n", RecordScreen(folder, 0, 0, 10, 10));
+        }
+
+        [Fact]
+        public void SetPathCreatesTheFolder()
+        {
+            string folder = Path.Combine(NewFolder(), "out");
+            Assert.True(recorder.SetPath(folder));
+            Assert.True(Directory.Exists(folder));
+            string file = Path.Combine(folder, "file");
+            File.WriteAllText(file, "");
+            Exception e = Assert.Throws<Exception>(() => recorder.SetPath(Path.Combine(file, "sub")));
+            Assert.StartsWith("Create Directory Fail...", e.Message);
+        }
+
+        [Fact]
+        public void WebcamRecordingTakesTheFrames()
+        {
+            BeginBehindLicence();
+            string folder = NewFolder();
+            Assert.True(recorder.StartRecording(folder, 320, 240));
+            for (int i = 0; i < 3; i++)
+            {
+                recorder.InputFrame(IntPtr.Zero, 320, 240, 24);
+            }
+            recorder.StopRecording();
+            Assert.Matches("^webcam=1 size=320x240 .* frames=3 ", Record(folder));
+        }
+
+        [Fact]
+        public void ScreenRecordingTakesTheRegionAndDropsFrames()
+        {
+            BeginBehindLicence();
+            Assert.Matches(" region=10,20,330,260 .* frames=0 ", RecordScreen(NewFolder(), 10, 20, 330, 260));
+        }
+
+        [Fact]
+        public void LicenceIsRefused()
+        {
+            isInit.SetValue(null, false);
+            recorder.GetMicroPhone();
+            Assert.False((bool)isInit.GetValue(null));
+        }
+    }
+}
