@@ -109,6 +109,44 @@ namespace CmRecord.Tests
         }
 
         [Fact]
+        public void StartRecordingUsesTheSetters()
+        {
+            BeginBehindLicence();
+            RecordScreen(NewFolder(), 0, 0, 10, 10);
+            string folder = NewFolder();
+            recorder.SetPath(folder);
+            recorder.SetResolution(640, 360);
+            recorder.SetFrameRate(20);
+            Assert.True(recorder.StartRecording());
+            recorder.InputFrame(IntPtr.Zero, 640, 360, 24);
+            recorder.StopRecording();
+            Assert.Matches("^webcam=1 size=640x360 .* fps=20 frames=1 ", Record(folder));
+        }
+
+        [Fact]
+        public void StartRecordingScreenUsesTheSetters()
+        {
+            BeginBehindLicence();
+            Assert.True(recorder.StartRecording(NewFolder(), 320, 240));
+            recorder.StopRecording();
+            string folder = NewFolder();
+            recorder.SetPath(folder);
+            recorder.SetScreenPosition(5, 6, 105, 106);
+            recorder.SetFrameRate(25);
+            Assert.True(recorder.StartRecordingScreen());
+            recorder.StopRecording();
+            Assert.Matches("^webcam=0 .* region=5,6,105,106 fps=25 ", Record(folder));
+        }
+
+        [Fact]
+        public void SetFrameRateReachesAStartWithAPath()
+        {
+            BeginBehindLicence();
+            recorder.SetFrameRate(15);
+            Assert.Contains(" fps=15 ", RecordScreen(NewFolder(), 0, 0, 10, 10));
+        }
+
+        [Fact]
         public void LicenceIsRefused()
         {
             isInit.SetValue(null, false);

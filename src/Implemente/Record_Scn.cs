@@ -72,6 +72,7 @@ namespace CmRecord.Implemente
 
         bool IRecordService.SetFrameRate(int rate)
         {
+            recordRate = rate;
             RecordScnHelper.ScnLib_SetVideoFrameRate(rate);
             return true;
         }
@@ -107,6 +108,7 @@ namespace CmRecord.Implemente
                 throw new Exception("Create Directory Fail..." + e.Message);
             }
             recordFilePath = savePath;
+            RecordScnHelper.ScnLib_SetVideoPathW(savePath);
             return true;
         }
 
@@ -121,9 +123,9 @@ namespace CmRecord.Implemente
 
         bool IRecordService.SetResolution(int width, int height)
         {
-            // Stored only; the start methods shown pass their own size or none to the library.
             recordWidth = width;
             recordHeight = height;
+            RecordScnHelper.ScnLib_SetVideoResolution(width, height);
             return true;
         }
 
@@ -138,6 +140,7 @@ namespace CmRecord.Implemente
             _recordType = RecordType.Video;
             bool value = false;
             InitializeRecord();
+            RecordScnHelper.ScnLib_RecordWebcamOnly(true);
             value = RecordScnHelper.ScnLib_StartRecording();
             // A worker already running from a volume test is reused, so the event keeps firing
             // during recording.
@@ -173,6 +176,7 @@ namespace CmRecord.Implemente
             _recordType = RecordType.Screen;
             bool ret = false;
             InitializeRecord();
+            RecordScnHelper.ScnLib_RecordWebcamOnly(false);
             ret = RecordScnHelper.ScnLib_StartRecording();
             // Unlike the webcam overloads, the worker starts only when recording actually began.
             if (ret)
@@ -194,6 +198,7 @@ namespace CmRecord.Implemente
             RecordScnHelper.ScnLib_SetVideoQuality(28);
             RecordScnHelper.ScnLib_SetVideoFrameRate(recordRate);
             RecordScnHelper.ScnLib_SetCaptureRegion(left, top, right, bottom);
+            RecordScnHelper.ScnLib_RecordWebcamOnly(false);
             value = RecordScnHelper.ScnLib_StartRecording();
             if (value)
             {
