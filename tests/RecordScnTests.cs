@@ -59,8 +59,7 @@ namespace CmRecord.Tests
             recorder.OnRecordingVolumnChanged += (sender, e) => Volatile.Write(ref level, ((MicphoneVolumnEventArg)e).Volumn);
             recorder.StartGetMicroPhoneVolume("USB Headset");
             Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref level) == 80, 5000));
-            recorder.StartGetMicroPhoneVolume("Unknown");
-            Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref level) == 0, 5000));
+            Assert.False(recorder.StartGetMicroPhoneVolume("Unknown"));
             recorder.StopRecording();
         }
 
@@ -105,7 +104,9 @@ namespace CmRecord.Tests
         public void ScreenRecordingTakesTheRegionAndDropsFrames()
         {
             BeginBehindLicence();
-            Assert.Matches(" region=10,20,330,260 .* frames=0 ", RecordScreen(NewFolder(), 10, 20, 330, 260));
+            Assert.True(recorder.StartRecording(NewFolder(), 320, 240));
+            recorder.StopRecording();
+            Assert.Matches("^webcam=0 .* region=10,20,330,260 .* frames=0 ", RecordScreen(NewFolder(), 10, 20, 330, 260));
         }
 
         [Fact]

@@ -212,15 +212,14 @@ namespace CmRecord.Implemente
 
         bool IRecordService.StopRecording()
         {
-            // Before initialization there is no native state to stop; the volume worker keeps
-            // running in that case.
+            if (getMicrophoneVolume.IsBusy)
+            {
+                // Cancellation is cooperative; the loop ends after its current 30 ms sleep.
+                getMicrophoneVolume.CancelAsync();
+            }
+            // Before initialization there is no native state to stop.
             if (isInit)
             {
-                if (getMicrophoneVolume.IsBusy)
-                {
-                    // Cancellation is cooperative; the loop ends after its current 30 ms sleep.
-                    getMicrophoneVolume.CancelAsync();
-                }
                 RecordScnHelper.ScnLib_StopRecording();
             }
             return true;
@@ -287,9 +286,12 @@ namespace CmRecord.Implemente
                 RecordScnHelper.ScnLib_GetAudioSourceDeviceW(false, i, sb);
                 XMicroPhone.Add(new MicroPhone { IndexKey = i, Name = sb.ToString() });
             }
-            // An unmatched name gives FirstOrDefault null, and IndexOf(null) gives -1, which is
-            // passed to the library as the device index.
+            // An unmatched name gives FirstOrDefault null, and IndexOf(null) gives -1: no device.
             Int32 index = XMicroPhone.IndexOf(XMicroPhone.FirstOrDefault(x => x.Name == audioName));
+            if (index < 0)
+            {
+                return false;
+            }
             RecordScnHelper.ScnLib_SelectAudioSourceDevice(false, index);
             if (!getMicrophoneVolume.IsBusy)
             {
@@ -305,10 +307,11 @@ namespace CmRecord.Implemente
             while (!getMicrophoneVolume.CancellationPending)
             {
                 Int32 volume = RecordScnHelper.ScnLib_GetAudioSourceVolumeLevel(false);
-                // Copying the delegate before testing would avoid a race with an unsubscribe
-                // between the test and the call.
-                if (OnRecordingVolumnChanged != null)
-                    OnRecordingVolumnChanged(this, new MicphoneVolumnEventArg { Volumn = volume });
+                // The delegate is copied before the test, so an unsubscribe between the test and
+                // the call cannot leave it null.
+                EventHandler handler = OnRecordingVolumnChanged;
+                if (handler != null)
+                    handler(this, new MicphoneVolumnEventArg { Volumn = volume });
                 System.Threading.Thread.Sleep(30);
             }
         }
