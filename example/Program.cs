@@ -16,12 +16,10 @@ namespace CmRecord.Example
                 Console.WriteLine(microPhone.IndexKey + ": " + microPhone.Name);
             }
 
-            // Level test on the microphone named in the first argument, for a moment.
-            EventHandler showLevel = (sender, e) => Console.WriteLine("Level: " + ((MicphoneVolumnEventArg)e).Volumn);
-            recorder.OnRecordingVolumnChanged += showLevel;
+            // Level test on the microphone named in the first argument, until StopRecording.
+            recorder.OnRecordingVolumnChanged += (sender, e) => Console.WriteLine("Level: " + ((MicphoneVolumnEventArg)e).Volumn);
             recorder.StartGetMicroPhoneVolume(args.Length > 0 ? args[0] : String.Empty);
             Thread.Sleep(100);
-            recorder.OnRecordingVolumnChanged -= showLevel;
 
             recorder.SetPath(Path.Combine(Path.GetTempPath(), "CmRecord"));
             recorder.SetScreenPosition(0, 0, 640, 480);
