@@ -46,7 +46,7 @@ namespace CmRecord.Implemente
 
         List<MicroPhone> IRecordService.GetMicroPhone()
         {
-            List<MicroPhone> XMicroPhone = new List<MicroPhone>();
+            List<MicroPhone> microPhones = new List<MicroPhone>();
             InitializeRecord();
             Int32 audioCount = RecordScnHelper.ScnLib_GetAudioSourceDeviceCount(false);
             for (int i = 0; i < audioCount; i++)
@@ -54,9 +54,9 @@ namespace CmRecord.Implemente
                 // Capacity 300 is the buffer the native call writes the device name into.
                 StringBuilder sb = new StringBuilder(300);
                 RecordScnHelper.ScnLib_GetAudioSourceDeviceW(false, i, sb);
-                XMicroPhone.Add(new MicroPhone { IndexKey = i, Name = sb.ToString() });
+                microPhones.Add(new MicroPhone { IndexKey = i, Name = sb.ToString() });
             }
-            return XMicroPhone;
+            return microPhones;
         }
 
         bool IRecordService.InputFrame(IntPtr frame, int width, int height, int bitCount)
@@ -277,17 +277,17 @@ namespace CmRecord.Implemente
             RecordScnHelper.ScnLib_MonitorVolumeLevel(true);
             RecordScnHelper.ScnLib_RecordAudioSource(true, false);
             RecordScnHelper.ScnLib_RecordAudioSource(false, true);
-            List<MicroPhone> XMicroPhone = new List<MicroPhone>();
+            List<MicroPhone> microPhones = new List<MicroPhone>();
 
             Int32 audioCount = RecordScnHelper.ScnLib_GetAudioSourceDeviceCount(false);
             for (int i = 0; i < audioCount; i++)
             {
                 StringBuilder sb = new StringBuilder(300);
                 RecordScnHelper.ScnLib_GetAudioSourceDeviceW(false, i, sb);
-                XMicroPhone.Add(new MicroPhone { IndexKey = i, Name = sb.ToString() });
+                microPhones.Add(new MicroPhone { IndexKey = i, Name = sb.ToString() });
             }
             // An unmatched name gives FirstOrDefault null, and IndexOf(null) gives -1: no device.
-            Int32 index = XMicroPhone.IndexOf(XMicroPhone.FirstOrDefault(x => x.Name == audioName));
+            Int32 index = microPhones.IndexOf(microPhones.FirstOrDefault(x => x.Name == audioName));
             if (index < 0)
             {
                 return false;
