@@ -42,7 +42,7 @@ namespace CmRecord.Implemente
         }
 
 
-        #region IScreenRecord Members
+        #region IRecordService Members
 
         List<MicroPhone> IRecordService.GetMicroPhone()
         {
@@ -227,7 +227,7 @@ namespace CmRecord.Implemente
 
         #endregion
 
-        #region IScreenRecord Members
+        #region Private Members
         private void InitializeRecord()
         {
             // Double-checked locking: the outer test skips the lock once initialized, the inner
